@@ -1,0 +1,3 @@
+namespace ClientPlugins.Timelines.ExchangeCalendar;
+
+public record Office365TimeZoneSetting(string TimeZone);

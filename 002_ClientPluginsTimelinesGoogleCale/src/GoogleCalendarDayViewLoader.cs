@@ -1,0 +1,49 @@
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Helpers;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    public class GoogleCalendarDayViewLoader : IDayViewLoader
+    {
+        private readonly ITimelineEntityFactory _timelineEntityFactory;
+        private readonly GoogleCalendarImporter _googleCalendarImporter;
+
+        public GoogleCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, GoogleCalendarImporter googleCalendarImporter)
+        {
+            _timelineEntityFactory = timelineEntityFactory;
+            _googleCalendarImporter = googleCalendarImporter;
+        }
+
+        public void BeginLoad(Dictionary<Timeline, object> timelinesWithTimestamps, DateTime fromLocalTime, DateTime toLocalTime, Action<Dictionary<Timeline, DayViewLoadResult>, Exception> onLoadComplete)
+        {
+            ThreadHelper.QueueUserWorkItem(() =>
+            {
+                try
+                {
+                    foreach (var timeline in timelinesWithTimestamps.Keys)
+                    {
+                        try
+                        {
+                            var githubTimeline = (GoogleCalendarTimeline)timeline;
+                            var events = _googleCalendarImporter.GetEvents(githubTimeline.TimelineKey, () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline), () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Activities.Activity>(timeline), githubTimeline.CalendarsToShow, fromLocalTime, toLocalTime);
+                            onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => new DayViewLoadResult(events, new Finkit.ManicTime.Plugins.Folders.Folder[0], null)), null);
+                        }
+                        catch (Exception ex)
+                        {
+                            onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => (DayViewLoadResult)null), ex);
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(t => t, t => (DayViewLoadResult)null), e);
+                }
+            });
+        }
+    }
+}

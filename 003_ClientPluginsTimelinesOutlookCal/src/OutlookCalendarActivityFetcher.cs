@@ -1,0 +1,48 @@
+using Oblatix.ManicTime.Client.Plugins;
+using Oblatix.ManicTime.Common;
+using Oblatix.ManicTime.Plugins;
+using Oblatix.ManicTime.Plugins.Activities;
+using Oblatix.ManicTime.Plugins.Groups;
+using Oblatix.ManicTime.Plugins.Timelines;
+using Oblatix.ManicTime.Shared.AppSettings;
+using Oblatix.ManicTime.Shared.DayStartShifting;
+using Oblatix.ManicTime.Shared.Time;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    public class OutlookCalendarActivityFetcher : IActivityFetcher
+    {
+        private readonly ITimelineEntityFactory timelineEntityFactory;
+        private readonly GlobalAppSettings globalAppSettings;
+
+        public OutlookCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, GlobalAppSettings globalAppSettings)
+        {
+            this.timelineEntityFactory = timelineEntityFactory;
+            this.globalAppSettings = globalAppSettings;
+        }
+
+        public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string? query, bool matchAll)
+        {
+            var dayStartShift = globalAppSettings.GetSnapshot(null, false).GetDayStartShift();
+            for (int activityStartDate = endDate; activityStartDate >= startDate; activityStartDate--)
+            {
+                var timelineAsOutlookCalendars = (OutlookCalendarTimeline)timeline;
+                var activities = OutlookCalendarImporter.GetEvents(
+                    timelineAsOutlookCalendars.OutlookCalendars,
+                    timelineAsOutlookCalendars.UseCategories,
+                    () => this.timelineEntityFactory.Create<Group>(timelineAsOutlookCalendars),
+                    () => this.timelineEntityFactory.Create<Activity>(timelineAsOutlookCalendars),
+                    WindowsDayStartShiftHelper.AsStartDateTime(activityStartDate, (TimeSpan)dayStartShift),
+                    WindowsDayStartShiftHelper.AsStartDateTime(activityStartDate + 1, (TimeSpan)dayStartShift),
+                    (TimeSpan)dayStartShift);
+                foreach (var activity in activities.OrderByDescending(a => a.EndTime))
+                {
+                    yield return activity;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using Finkit.ManicTime.Plugins.Timelines;
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    using System;
+    using System.Collections.Generic;
+
+    public class OutlookCalendarTimeline : Timeline
+    {
+        public OutlookCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName) : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
+        {
+        }
+
+        public List<OutlookCalendar> OutlookCalendars
+        {
+            get => GetPropertyValueOrDefault<List<OutlookCalendar>>(nameof(OutlookCalendars)) ??
+                   (OutlookCalendars = new List<OutlookCalendar>());
+            set => Properties[nameof(OutlookCalendars)] = value;
+        }
+        
+        public bool UseCategories
+        {
+            get => GetPropertyValueOrDefault<bool?>(nameof(UseCategories)) ?? (UseCategories = false) == true;
+            set => Properties[nameof(UseCategories)] = value;
+        }
+
+    }
+}

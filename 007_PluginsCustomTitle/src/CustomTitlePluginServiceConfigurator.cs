@@ -1,0 +1,25 @@
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Plugins.CustomTitle
+{
+    public class CustomTitlePluginServiceConfigurator : ManicTime.IServiceConfigurator
+    {
+        private readonly PluginContext _pluginContext;
+
+        public CustomTitlePluginServiceConfigurator(PluginContext pluginContext)
+        {
+            _pluginContext = pluginContext;
+        }
+
+        public void ConfigureServices(IServiceCollection services)
+        {
+            var jumpListRecentFileRetriever = new JumpListRecentFileRetriever();
+            var customTitleRetreiver = new CustomTitleRetreiver(_pluginContext.AssemblyDir, _pluginContext.ContentDir, jumpListRecentFileRetriever);
+            services.AddSingleton<IDocumentRetreiver>(customTitleRetreiver);
+            services.AddSingleton<JumpListRecentFileRetriever>(jumpListRecentFileRetriever);
+            services.AddSingleton<CustomTitleRetreiver>(customTitleRetreiver);
+        }
+    }
+}

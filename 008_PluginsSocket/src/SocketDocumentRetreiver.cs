@@ -1,0 +1,19 @@
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using ManicTime.Client.Tracker.WindowEventTracker;
+
+namespace Plugins.Socket;
+
+public class SocketDocumentRetreiver : IDocumentRetreiver
+{
+    private readonly DocumentSocketServer _socketServer;
+
+    public SocketDocumentRetreiver()
+    {
+        _socketServer = new DocumentSocketServer();
+    }
+
+    public DocumentInfo GetDocument(ApplicationInfo application)
+    {
+        return DocumentSocketServer.GetDocument(application.ProcessName, application.ProcessId);
+    }
+}
