@@ -23,7 +23,7 @@ namespace Plugins.AutoCAD
             return string.Equals(application.ProcessName, StringResources.LookupString(6344), StringComparison.OrdinalIgnoreCase);
         }
 
-        private DocumentInfo GetActiveDocument()
+        protected override DocumentInfo GetDocumentInfo(ApplicationInfo applicationInfo)
         {
             dynamic application = null;
             try

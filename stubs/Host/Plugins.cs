@@ -1,0 +1,96 @@
+// Stand-in of the host's plug-in loading: configurators, container, [Plugin] classes.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Finkit.ManicTime.Shared.Logging;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace ManicTime
+{
+    public interface IServiceConfigurator
+    {
+        void ConfigureServices(IServiceCollection services);
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Plugins
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class PluginAttribute : Attribute
+    {
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
+{
+    public class PluginContext
+    {
+        public string AssemblyDir { get; set; }
+        public string ContentDir { get; set; }
+    }
+
+    /// <summary>What the host holds of its loaded plug-ins.</summary>
+    public class PluginHost
+    {
+        public List<object> Plugins { get; } = new();
+        public List<IDocumentRetreiver> DocumentRetreivers { get; } = new();
+        public IServiceCollection HostServices { get; } = new ServiceCollection();
+
+        public void Load(Assembly assembly, string contentDir)
+        {
+            var context = new PluginContext { AssemblyDir = Path.GetDirectoryName(assembly.Location), ContentDir = contentDir };
+            var services = new ServiceCollection();
+            foreach (var service in HostServices)
+                ((ICollection<ServiceDescriptor>)services).Add(service);
+            services.AddSingleton(context);
+            foreach (var type in assembly.GetTypes().Where(t => !t.IsAbstract && typeof(global::ManicTime.IServiceConfigurator).IsAssignableFrom(t)))
+                ((global::ManicTime.IServiceConfigurator)Create(type, t => t == typeof(PluginContext) ? context : null)).ConfigureServices(services);
+            var provider = services.BuildServiceProvider();
+            foreach (var type in assembly.GetTypes().Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
+                Plugins.Add(Create(type, t => Resolve(provider, t)));
+            DocumentRetreivers.AddRange(provider.GetServices<IDocumentRetreiver>());
+            DocumentRetreivers.Sort((a, b) => CallOrder(a).CompareTo(CallOrder(b)));
+        }
+
+        /// <summary>Asks each document retriever in call order; a failing one is logged and skipped.</summary>
+        public DocumentInfo GetDocument(ApplicationInfo application)
+        {
+            foreach (var retreiver in DocumentRetreivers)
+            {
+                try
+                {
+                    var document = retreiver.GetDocument(application);
+                    if (document != null)
+                        return document;
+                }
+                catch (Exception ex)
+                {
+                    ApplicationLog.WriteError(ex);
+                }
+            }
+            return null;
+        }
+
+        private static int CallOrder(object retreiver) =>
+            retreiver.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0;
+
+        private static object Create(Type type, Func<Type, object> resolve)
+        {
+            var ctor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
+            return ctor.Invoke(ctor.GetParameters().Select(p => resolve(p.ParameterType)).ToArray());
+        }
+
+        private static object Resolve(IServiceProvider provider, Type type)
+        {
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Func<>))
+                return typeof(PluginHost).GetMethod(nameof(Factory), BindingFlags.NonPublic | BindingFlags.Static)
+                    .MakeGenericMethod(type.GetGenericArguments()[0]).Invoke(null, new object[] { provider });
+            return provider.GetRequiredService(type);
+        }
+
+        private static Func<T> Factory<T>(IServiceProvider provider) => () => provider.GetRequiredService<T>();
+    }
+}
