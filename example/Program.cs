@@ -3,13 +3,17 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using Finkit.ManicTime.Shared.AppSettings;
+using ManicTime.Client.Tracker.EventTracking.PluginManager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Microsoft.Extensions.DependencyInjection;
 
 var dataDir = Path.GetFullPath(args.Length > 0 ? args[0] : "data");
 Directory.CreateDirectory(dataDir);
 var host = new PluginHost();
-foreach (var name in new[] { "Plugins.Acrobat", "Plugins.AutoCAD", "Plugins.BluebeamRevu" })
+var settings = new GlobalAppSettings(dataDir);
+host.HostServices.AddSingleton(settings);
+foreach (var name in new[] { "Plugins.Acrobat", "Plugins.AutoCAD", "Plugins.BluebeamRevu", "Plugins.CustomTitle" })
     host.Load(Assembly.Load(name), dataDir);
 
 string line;
@@ -24,6 +28,11 @@ while ((line = Console.ReadLine()) != null)
         {
             case "document":
                 Document(words);
+                break;
+            case "set":
+                var nameValue = words[1].Split('=', 2);
+                settings.Set(nameValue[0], bool.TryParse(nameValue[1], out var flag) ? flag : nameValue[1]);
+                Console.WriteLine($"set {nameValue[0]}");
                 break;
             default:
                 Console.WriteLine($"unknown command: {words[0]}");

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
-using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
+using ManicTime.Client.Tracker.EventTracking.PluginManager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Plugins.BluebeamRevu;
 using Xunit;

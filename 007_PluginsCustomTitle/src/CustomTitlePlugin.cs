@@ -1,7 +1,6 @@
 using System.IO;
 using ManicTime.Client.Tracker.EventTracking.PluginManager;
 using Microsoft.Extensions.DependencyInjection;
-using Plugins.CustomTitle.Windows;
 using System;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;

@@ -31,6 +31,12 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
         public string AssemblyDir { get; set; }
         public string ContentDir { get; set; }
     }
+}
+
+namespace ManicTime.Client.Tracker.EventTracking.PluginManager
+{
+    using Finkit.ManicTime.Shared.Plugins;
+    using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 
     /// <summary>What the host holds of its loaded plug-ins.</summary>
     public class PluginHost
