@@ -6,6 +6,7 @@ using System.Reflection;
 using Finkit.ManicTime.Shared.AppSettings;
 using ManicTime.Client.Tracker.EventTracking.PluginManager;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using ManicTime.Client.Tracker.WindowEventTracker;
 using Microsoft.Extensions.DependencyInjection;
 
 var dataDir = Path.GetFullPath(args.Length > 0 ? args[0] : "data");
@@ -13,7 +14,7 @@ Directory.CreateDirectory(dataDir);
 var host = new PluginHost();
 var settings = new GlobalAppSettings(dataDir);
 host.HostServices.AddSingleton(settings);
-foreach (var name in new[] { "Plugins.Acrobat", "Plugins.AutoCAD", "Plugins.BluebeamRevu", "Plugins.CustomTitle" })
+foreach (var name in new[] { "Plugins.Acrobat", "Plugins.AutoCAD", "Plugins.BluebeamRevu", "Plugins.CustomTitle", "Plugins.Socket" })
     host.Load(Assembly.Load(name), dataDir);
 
 string line;
@@ -58,6 +59,8 @@ void Document(List<string> words)
     Console.WriteLine(document == null
         ? "no document"
         : $"document: type={document.DocumentType} group={document.DocumentGroupName} name={document.DocumentName} title={document.Title}");
+    var status = host.GetApplicationStatus(new ActiveProcess { ProcessName = application.ProcessName, ProcessId = application.ProcessId.Value });
+    Console.WriteLine($"status: {status?.ToString() ?? "none"}");
 }
 
 // Words split at blanks; a word that starts with a double quote runs to the next one.

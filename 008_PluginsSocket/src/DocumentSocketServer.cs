@@ -58,7 +58,7 @@ namespace Plugins.Socket
             return GetDocumentInfo(browserMessage);
 
         }
-        public static Dictionary<string, string> _mapProcessNames = new()
+        public static Dictionary<string, string> _mapProcessNames = new(StringComparer.OrdinalIgnoreCase)
         {
             ["chromium-browser"] = "chrome",
             ["chrome-sandbox"] = "chrome",

@@ -5,7 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Finkit.ManicTime.Shared.Logging;
+using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ActivityTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using ManicTime.Client.Tracker.WindowEventTracker;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ManicTime
@@ -43,6 +46,7 @@ namespace ManicTime.Client.Tracker.EventTracking.PluginManager
     {
         public List<object> Plugins { get; } = new();
         public List<IDocumentRetreiver> DocumentRetreivers { get; } = new();
+        public List<IApplicationStatusProvider> StatusProviders { get; } = new();
         public IServiceCollection HostServices { get; } = new ServiceCollection();
 
         public void Load(Assembly assembly, string contentDir)
@@ -59,6 +63,8 @@ namespace ManicTime.Client.Tracker.EventTracking.PluginManager
                 Plugins.Add(Create(type, t => Resolve(provider, t)));
             DocumentRetreivers.AddRange(provider.GetServices<IDocumentRetreiver>());
             DocumentRetreivers.Sort((a, b) => CallOrder(a).CompareTo(CallOrder(b)));
+            StatusProviders.AddRange(provider.GetServices<IApplicationStatusProvider>());
+            StatusProviders.Sort((a, b) => Priority(b).CompareTo(Priority(a)));
         }
 
         /// <summary>Asks each document retriever in call order; a failing one is logged and skipped.</summary>
@@ -79,6 +85,15 @@ namespace ManicTime.Client.Tracker.EventTracking.PluginManager
             }
             return null;
         }
+
+        /// <summary>The status that the first provider, by priority, has for the process.</summary>
+        public ApplicationStatus? GetApplicationStatus(ActiveProcess process)
+        {
+            return StatusProviders.Select(p => p.GetApplicationStatus(process, IntPtr.Zero)).FirstOrDefault(s => s != null);
+        }
+
+        private static ApplicationStatusPriority Priority(object provider) =>
+            provider.GetType().GetCustomAttribute<ApplicationStatusProviderAttribute>()?.ApplicationStatusPriority ?? ApplicationStatusPriority.Average;
 
         private static int CallOrder(object retreiver) =>
             retreiver.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0;

@@ -77,3 +77,17 @@ namespace Finkit.ManicTime.Common.Win32.COM
         }
     }
 }
+
+namespace Finkit.ManicTime.Shared.Helpers
+{
+    public static class UrlHelper
+    {
+        public static Uri ExtractUrl(string text)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+                return null;
+            text = text.Trim();
+            return Uri.TryCreate(text.Contains("://") ? text : "http://" + text, UriKind.Absolute, out var url) ? url : null;
+        }
+    }
+}

@@ -58,3 +58,50 @@ namespace ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTrack
         protected abstract DocumentInfo GetDocumentInfo(ApplicationInfo application);
     }
 }
+
+namespace ManicTime.Client.Tracker.EventTracking.Publishers.ActivityTracking
+{
+    public enum ApplicationStatus
+    {
+        InFocus,
+        OutOfFocus
+    }
+}
+
+namespace ManicTime.Client.Tracker.WindowEventTracker
+{
+    public class ActiveProcess
+    {
+        public string ProcessName { get; set; }
+        public int ProcessId { get; set; }
+    }
+}
+
+namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
+{
+    using ManicTime.Client.Tracker.EventTracking.Publishers.ActivityTracking;
+    using ManicTime.Client.Tracker.WindowEventTracker;
+
+    public interface IApplicationStatusProvider
+    {
+        ApplicationStatus? GetApplicationStatus(ActiveProcess process, IntPtr windowHandle);
+    }
+}
+
+namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking
+{
+    public enum ApplicationStatusPriority
+    {
+        Low,
+        BelowAverage,
+        Average,
+        AboveAverage,
+        High
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ApplicationStatusProviderAttribute : Attribute
+    {
+        public ApplicationStatusPriority ApplicationStatusPriority { get; set; }
+    }
+}
