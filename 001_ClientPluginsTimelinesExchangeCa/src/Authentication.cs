@@ -44,7 +44,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             try
             {
-                tokenCacheBytes = globalCredentials.serializedTokenCacheBytes;
+                tokenCacheBytes = globalCredentials.SerializedTokenCache;
                 if (shouldAuthenticate)
                 {
                     var authResult = AuthenticateAsync().ConfigureAwait(false);

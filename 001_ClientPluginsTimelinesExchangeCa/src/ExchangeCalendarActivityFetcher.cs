@@ -6,6 +6,7 @@ using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -34,15 +35,19 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAll)
         {
-            var exchangeCalendarSourceData = new ExchangeCalendarSourceData(() => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline));
-            exchangeCalendarSourceData.StartDate = timeline.GetExchangeCalendarSourceData().StartDate;
-            exchangeCalendarSourceData.EndDate = timeline.GetExchangeCalendarSourceData().EndDate;
-            
             // to get day start shift
             var dayStartShift = _globalAppSettings.DayStartShift;
-            foreach (Activity calendarEvent in _office365CalenderService.GetCalendarEvents(exchangeCalendarSourceData, _credentials, dayStartShift))
+            for (var day = endDate; day >= startDate; day--)
             {
-                yield return calendarEvent;
+                var exchangeCalendarSourceData = new ExchangeCalendarSourceData(() => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline));
+                exchangeCalendarSourceData.StartDate = day.AsStartDateTime(dayStartShift);
+                exchangeCalendarSourceData.EndDate = (day + 1).AsStartDateTime(dayStartShift);
+                exchangeCalendarSourceData.Timeline = (ExchangeCalendarTimeline)timeline;
+
+                foreach (Activity calendarEvent in _office365CalenderService.GetCalendarEvents(exchangeCalendarSourceData, _credentials, dayStartShift))
+                {
+                    yield return calendarEvent;
+                }
             }
         }
     }

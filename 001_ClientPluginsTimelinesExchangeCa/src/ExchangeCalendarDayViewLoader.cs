@@ -43,8 +43,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 foreach (Timeline timeline in timelinesWithTimestamps.Keys)
                 {
                     var exchangeCalendarSourceData = new ExchangeCalendarSourceData(() => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline));
-                    exchangeCalendarSourceData.StartDate = timeline.GetExchangeCalendarSourceData().StartDate;
-                    exchangeCalendarSourceData.EndDate = timeline.GetExchangeCalendarSourceData().EndDate;
+                    exchangeCalendarSourceData.StartDate = fromLocalTime;
+                    exchangeCalendarSourceData.EndDate = toLocalTime;
+                    exchangeCalendarSourceData.Timeline = (ExchangeCalendarTimeline)timeline;
 
                     // to get day start shift
                     var dayStartShift = _globalAppSettings.DayStartShift;

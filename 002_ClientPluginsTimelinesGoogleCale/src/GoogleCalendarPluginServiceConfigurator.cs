@@ -18,6 +18,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             services.AddSingleton<GoogleCalendarDayViewLoader>();
             services.AddSingleton<GoogleCalendarActivityFetcher>();
             services.AddSingleton<GoogleCalendarImporter>();
+            services.AddTransient<Wizard.AddGoogleCalendarTimelineViewModel>();
 
         }
     }

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
 using EventList = Google.Apis.Calendar.v3.Data.Events;
 
 namespace ClientPlugins.Timelines.GoogleCalendar
@@ -26,6 +26,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             set => _calendarColors = value;
         }
 
+        // The API's address; GOOGLE_CALENDAR_API_URL points it elsewhere (null: Google's own).
+        private static readonly string BaseUri = Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_API_URL");
+
         public GoogleCalendarService(string keyPath)
         {
             _clientSecret = @"YOUR_CLIENT_SECRET";
@@ -41,7 +44,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var service = new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credential, 
-                ApplicationName = "GoogleCalendarManicTimeTimeline" 
+                ApplicationName = "GoogleCalendarManicTimeTimeline",
+                BaseUri = BaseUri
             });
             CalendarColors = (await service.Colors.Get().ExecuteAsync()).Calendar;
         }
@@ -76,7 +80,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var service = new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credential,
-                ApplicationName = "GoogleCalendarManicTimeTimeline"
+                ApplicationName = "GoogleCalendarManicTimeTimeline",
+                BaseUri = BaseUri
             });
 
             var calendars = await service.CalendarList.List()
@@ -114,11 +119,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         public async Task<EventList> GetCalendarEvents(CalendarService service,
             string calendarId, DateTime from, DateTime to)
         {
-            var events = await service.Events.List(calendarId)
-                .TimeMin(from)
-                .TimeMax(to)
-                .SingleEvents(true)
-                .ExecuteAsync();
+            var request = service.Events.List(calendarId);
+            request.TimeMin = from;
+            request.TimeMax = to;
+            request.SingleEvents = true;
+            var events = await request.ExecuteAsync();
 
             return events;
         }
@@ -130,7 +135,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var service = new CalendarService(new BaseClientService.Initializer
             {
                 HttpClientInitializer = credential,
-                ApplicationName = "GoogleCalendarManicTimeTimeline"
+                ApplicationName = "GoogleCalendarManicTimeTimeline",
+                BaseUri = BaseUri
             });
 
             var calendars = await service.CalendarList.List()

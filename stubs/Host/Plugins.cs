@@ -33,6 +33,7 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager
     {
         public string AssemblyDir { get; set; }
         public string ContentDir { get; set; }
+        public string Spec { get; set; }
     }
 }
 
@@ -48,18 +49,35 @@ namespace ManicTime.Client.Tracker.EventTracking.PluginManager
         public List<IDocumentRetreiver> DocumentRetreivers { get; } = new();
         public List<IApplicationStatusProvider> StatusProviders { get; } = new();
         public IServiceCollection HostServices { get; } = new ServiceCollection();
+        public TimelineRegistry Timelines { get; } = new();
+
+        public PluginHost()
+        {
+            HostServices.AddSingleton<Finkit.ManicTime.Client.ISourceTypeRegistry>(Timelines);
+            HostServices.AddSingleton<Finkit.ManicTime.Plugins.Timelines.ITimelineTypeRegistry>(Timelines);
+            HostServices.AddSingleton<Finkit.ManicTime.Plugins.Timelines.ITimelineFactory>(Timelines);
+            HostServices.AddSingleton<Finkit.ManicTime.Plugins.ITimelineEntityFactory>(Timelines);
+            HostServices.AddSingleton<Finkit.ManicTime.Plugins.ITranslator, Translator>();
+            HostServices.AddSingleton<Finkit.ManicTime.Common.Servers.Repositories.IPE, PlainPasswords>();
+        }
 
         public void Load(Assembly assembly, string contentDir)
         {
-            var context = new PluginContext { AssemblyDir = Path.GetDirectoryName(assembly.Location), ContentDir = contentDir };
+            var context = new PluginContext
+            {
+                AssemblyDir = Path.GetDirectoryName(assembly.Location),
+                ContentDir = contentDir,
+                Spec = assembly.GetName().Name
+            };
             var services = new ServiceCollection();
             foreach (var service in HostServices)
                 ((ICollection<ServiceDescriptor>)services).Add(service);
             services.AddSingleton(context);
-            foreach (var type in assembly.GetTypes().Where(t => !t.IsAbstract && typeof(global::ManicTime.IServiceConfigurator).IsAssignableFrom(t)))
+            var types = LoadableTypes(assembly);
+            foreach (var type in types.Where(t => !t.IsAbstract && typeof(global::ManicTime.IServiceConfigurator).IsAssignableFrom(t)))
                 ((global::ManicTime.IServiceConfigurator)Create(type, t => t == typeof(PluginContext) ? context : null)).ConfigureServices(services);
             var provider = services.BuildServiceProvider();
-            foreach (var type in assembly.GetTypes().Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
+            foreach (var type in types.Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
                 Plugins.Add(Create(type, t => Resolve(provider, t)));
             DocumentRetreivers.AddRange(provider.GetServices<IDocumentRetreiver>());
             DocumentRetreivers.Sort((a, b) => CallOrder(a).CompareTo(CallOrder(b)));
@@ -94,6 +112,19 @@ namespace ManicTime.Client.Tracker.EventTracking.PluginManager
 
         private static ApplicationStatusPriority Priority(object provider) =>
             provider.GetType().GetCustomAttribute<ApplicationStatusProviderAttribute>()?.ApplicationStatusPriority ?? ApplicationStatusPriority.Average;
+
+        // Types whose base cannot load here (WPF views) are left out.
+        private static Type[] LoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                return ex.Types.Where(t => t != null).ToArray();
+            }
+        }
 
         private static int CallOrder(object retreiver) =>
             retreiver.GetType().GetCustomAttribute<DocumentRetreiverAttribute>()?.CallOrder ?? 0;

@@ -17,9 +17,12 @@ namespace Finkit.ManicTime.Shared.AppSettings
         public GlobalAppSettings(string dataDir)
         {
             values[nameof(GlobalAppSettingsSnapshotDirExtensions.DataDir)] = dataDir;
+            values[nameof(DayStartShift)] = TimeSpan.Zero;
         }
 
-        public IGlobalAppSettingsSnapshot GetSnapshot()
+        public TimeSpan DayStartShift => GetSnapshot().Get<TimeSpan>(nameof(DayStartShift));
+
+        public IGlobalAppSettingsSnapshot GetSnapshot(string profile = null, bool refresh = false)
         {
             lock (values)
                 return new Snapshot(new Dictionary<string, object>(values));

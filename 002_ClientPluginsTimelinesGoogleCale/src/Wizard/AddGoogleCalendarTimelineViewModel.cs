@@ -222,11 +222,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 if (userCredentials is null) return false;
 
                 savedTimeline = (GoogleCalendarTimeline) timelineFactory.Create(
-                    GoogleCalendarDayViewLoader.TimelineSourceId,
-                    GoogleCalendarDayViewLoader.AccountKey);
+                    GoogleCalendarPlugin.SourceTypeName,
+                    GoogleCalendarPlugin.TimelineTypeName);
                 savedTimeline.SourceAddress = "";
                 savedTimeline.TimelineKey = timelineKey;
-                savedTimeline.SourceTypeName = GoogleCalendarDayViewLoader.TimelineSourceId;
+                savedTimeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
             }
             else
             {
