@@ -21,7 +21,8 @@ var host = new PluginHost();
 var settings = new GlobalAppSettings(dataDir);
 host.HostServices.AddSingleton(settings);
 foreach (var name in new[] { "Plugins.Acrobat", "Plugins.AutoCAD", "Plugins.BluebeamRevu", "Plugins.CustomTitle", "Plugins.Socket",
-             "Finkit.ManicTime.ClientPlugins.ExchangeCalendarLoaderPlugin", "ClientPlugins.Timelines.GoogleCalendar" })
+             "Finkit.ManicTime.ClientPlugins.ExchangeCalendarLoaderPlugin", "ClientPlugins.Timelines.GoogleCalendar",
+             "ClientPlugins.Timelines.OutlookCalendar" })
     host.Load(Assembly.Load(name), dataDir);
 
 string line;

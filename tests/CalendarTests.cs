@@ -54,6 +54,7 @@ public static class CalendarHost
         host.HostServices.AddSingleton(new GlobalAppSettings(ContentDir));
         host.Load(typeof(GoogleCalendarPlugin).Assembly, ContentDir);
         host.Load(typeof(ExchangeCalendarPlugin).Assembly, ContentDir);
+        host.Load(typeof(ClientPlugins.Timelines.OutlookCalendar.OutlookCalendarPlugin).Assembly, ContentDir);
         return host;
     }
 
@@ -202,6 +203,7 @@ public class CalendarWizardTests
     [Theory]
     [InlineData(GoogleCalendarPlugin.SourceTypeName, typeof(ClientPlugins.Timelines.GoogleCalendar.Wizard.AddGoogleCalendarTimelineViewModel))]
     [InlineData(ExchangeCalendarLoaderPluginConstants.SourceTypeName, typeof(ClientPlugins.Timelines.ExchangeCalendar.Wizard.AddExchangeCalendarSourceTimelineViewModel))]
+    [InlineData(ClientPlugins.Timelines.OutlookCalendar.OutlookCalendarPlugin.SourceTypeName, typeof(ClientPlugins.Timelines.OutlookCalendar.Wizard.AddOutlookCalendarSourceTimelineViewModel))]
     public void HostCreatesTheWizardRegisteredForTheSourceType(string sourceType, Type wizard)
     {
         Assert.IsType(wizard, CalendarHost.Host.Timelines.AddTimelineViewModelFactories[sourceType]());

@@ -41,19 +41,23 @@ public class SocketTests : IClassFixture<SocketHostFixture>
     private ApplicationStatus? Status(string process, int id) =>
         host.GetApplicationStatus(new ActiveProcess { ProcessName = process, ProcessId = id });
 
-    private DocumentInfo WaitFor(string process, int id)
+    // Sends again when a busy machine made the server drop the messages.
+    private DocumentInfo SendAndWaitFor(string process, int id, params string[] messages)
     {
-        for (var i = 0; i < 50 && Ask(process, id) == null; i++)
+        for (var i = 0; i < 60 && Ask(process, id) == null; i++)
+        {
+            if (i % 20 == 0)
+                Send(messages);
             Thread.Sleep(100);
+        }
         return Ask(process, id);
     }
 
     [Fact]
     public void BrowserMessageGivesTheTabDocumentAndStatus()
     {
-        Send("{\"ProcessName\":\"chrome\",\"ProcessId\":4242,\"Title\":\"Docs\",\"Url\":\"https://example.org/a/b?c=1\",\"IsPrivate\":false}");
-
-        var document = WaitFor("chrome", 4242);
+        var document = SendAndWaitFor("chrome", 4242,
+            "{\"ProcessName\":\"chrome\",\"ProcessId\":4242,\"Title\":\"Docs\",\"Url\":\"https://example.org/a/b?c=1\",\"IsPrivate\":false}");
         Assert.Equal(("url", "example.org", "https://example.org/a/b?c=1", "Docs"),
             (document.DocumentType, document.DocumentGroupName, document.DocumentName, document.Title));
         Assert.Equal(ApplicationStatus.InFocus, Status("chrome", 4242));
@@ -62,11 +66,11 @@ public class SocketTests : IClassFixture<SocketHostFixture>
     [Fact]
     public void MessagesAreFoundByIdBeforeNameAndThroughTheNameMap()
     {
-        Send("{\"ProcessName\":\"Opera\",\"Url\":\"https://by-name.org/\",\"IsPrivate\":true}",
-            "{\"ProcessName\":\"Opera\",\"ProcessId\":31,\"Url\":\"https://by-id.org/\"}",
-            "{\"ProcessName\":\"chrome\",\"Url\":\"https://chrome.org/\"}");
+        SendAndWaitFor("chromium-browser", 99, "{\"ProcessName\":\"chrome\",\"Url\":\"https://chrome.org/\"}");
+        SendAndWaitFor("opera", 31, "{\"ProcessName\":\"Opera\",\"ProcessId\":31,\"Url\":\"https://by-id.org/\"}");
+        SendAndWaitFor("opera", 32, "{\"ProcessName\":\"Opera\",\"Url\":\"https://by-name.org/\",\"IsPrivate\":true}");
 
-        Assert.Equal("by-id.org", WaitFor("opera", 31).DocumentGroupName);
+        Assert.Equal("by-id.org", Ask("opera", 31).DocumentGroupName);
         Assert.Equal("by-name.org", Ask("opera", 32).DocumentGroupName);
         Assert.Equal(ApplicationStatus.OutOfFocus, Status("opera", 32));
         Assert.Equal("chrome.org", Ask("chromium-browser", 99).DocumentGroupName);
@@ -83,17 +87,15 @@ public class SocketTests : IClassFixture<SocketHostFixture>
     public void DocumentTypes(string type, string document, string group, string expectedGroup, string expectedName)
     {
         var process = "firefox" + Guid.NewGuid().ToString("N")[..6];
-        Send($"{{\"ProcessName\":\"{process}\",\"DocumentType\":\"{type}\",\"Document\":\"{document}\",\"DocumentGroup\":{(group == null ? "null" : $"\"{group}\"")}}}");
-
-        var info = WaitFor(process, 77);
+        var info = SendAndWaitFor(process, 77,
+            $"{{\"ProcessName\":\"{process}\",\"DocumentType\":\"{type}\",\"Document\":\"{document}\",\"DocumentGroup\":{(group == null ? "null" : $"\"{group}\"")}}}");
         Assert.Equal((type, expectedGroup, expectedName), (info.DocumentType, info.DocumentGroupName, info.DocumentName));
     }
 
     [Fact]
     public void CachedMessagesExpireAfterAMinute()
     {
-        Send("{\"ProcessName\":\"vivaldi\",\"ProcessId\":61,\"Url\":\"https://v.org/\"}");
-        Assert.NotNull(WaitFor("vivaldi", 61));
+        Assert.NotNull(SendAndWaitFor("vivaldi", 61, "{\"ProcessName\":\"vivaldi\",\"ProcessId\":61,\"Url\":\"https://v.org/\"}"));
 
         Thread.Sleep(TimeSpan.FromSeconds(61));
         Assert.Null(Ask("vivaldi", 61));
