@@ -71,7 +71,6 @@ namespace ManicTime.Client.Tracker.EventTracking.PluginManager
         }
     }
 
-    /// <summary>The host's translations: none are loaded here, so each key stands for itself.</summary>
     public class Translator : ITranslator
     {
         public string GetTranslation(string key) => Finkit.ManicTime.Common.Localization.Translation.Current[key];

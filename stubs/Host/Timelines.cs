@@ -44,7 +44,6 @@ namespace Finkit.ManicTime.Plugins.Folders
 {
     public class Folder
     {
-        public string DisplayName { get; set; }
     }
 }
 

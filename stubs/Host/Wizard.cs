@@ -91,8 +91,6 @@ namespace Finkit.ManicTime.Client.Main.Views
 
         public abstract WizardModel<TState> GetNextPage();
 
-        public void Cancel() => OnCancel();
-
         protected virtual void OnCancel()
         {
         }
@@ -130,16 +128,12 @@ namespace Finkit.ManicTime.Common.Core
 
 namespace Finkit.ManicTime.Common.Localization
 {
-    using System.Collections.Generic;
-
-    /// <summary>The host's translations; a key with no translation stands for itself.</summary>
+    /// <summary>The host's translations: none are loaded here, so each key stands for itself.</summary>
     public class Translation
     {
         public static Translation Current { get; } = new();
 
-        public Dictionary<string, string> Texts { get; } = new();
-
-        public string this[string key] => Texts.TryGetValue(key, out var text) ? text : key;
+        public string this[string key] => key;
     }
 }
 
