@@ -8,6 +8,7 @@ using System.Threading;
 using CalendarServer;
 using ClientPlugins.Timelines.ExchangeCalendar;
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
@@ -115,9 +116,9 @@ public class GoogleCalendarTests
         var (activities, error) = CalendarHost.DayView(Timeline("work"), "2026-12-18", "2026-12-19");
 
         Assert.Null(error);
-        var standup = Assert.Single(activities);
-        Assert.Equal("Standup(Room 1) 18 09:00 +00:00-18 10:00 +00:00", CalendarHost.Show(standup));
-        Assert.Equal(("work", 0xAC725E), (standup.Group.DisplayName, standup.Group.Color));
+        Assert.Equal(new[] { "Standup(Room 1) 18 09:00 +00:00-18 10:00 +00:00", "Night 18 23:00 +00:00-19 00:00 +00:00" },
+            activities.Select(CalendarHost.Show));
+        Assert.Equal(("work", 0xAC725E), (activities[0].Group.DisplayName, activities[0].Group.Color));
     }
 
     [Fact]
@@ -125,14 +126,14 @@ public class GoogleCalendarTests
     {
         var activities = CalendarHost.Search(Timeline("work", "home"), "2026-12-18", "2026-12-19");
 
-        Assert.Equal(new[] { "Review", "Dinner", "Standup(Room 1)" }, activities.Select(a => a.DisplayName));
+        Assert.Equal(new[] { "Review", "Night", "Night", "Dinner", "Standup(Room 1)" }, activities.Select(a => a.DisplayName));
     }
 
     [Fact]
     public void CalendarFilterGivesOneGroupPerCalendarInItsColour()
     {
         var both = CalendarHost.DayView(Timeline("work", "home"), "2026-12-18", "2026-12-19").Activities;
-        Assert.Equal(new[] { "Standup(Room 1) work AC725E", "Dinner home D06B64" },
+        Assert.Equal(new[] { "Standup(Room 1) work AC725E", "Night work AC725E", "Dinner home D06B64" },
             both.Select(a => $"{a.DisplayName} {a.Group.DisplayName} {a.Group.Color:X6}"));
 
         Assert.Empty(CalendarHost.DayView(Timeline("elsewhere"), "2026-12-18", "2026-12-19").Activities);
@@ -195,17 +196,32 @@ public class ExchangeCalendarTests
         var error = Assert.Throws<Exception>(() => CalendarHost.Search(Timeline(null), "2026-12-18", "2026-12-18"));
 
         Assert.Equal("No password in timeline nor modern auth present", error.Message);
+        Assert.Equal(error.Message, CalendarHost.DayView(Timeline(null), "2026-12-18", "2026-12-19").Error.Message);
     }
 }
 
 public class CalendarWizardTests
 {
     [Theory]
-    [InlineData(GoogleCalendarPlugin.SourceTypeName, typeof(ClientPlugins.Timelines.GoogleCalendar.Wizard.AddGoogleCalendarTimelineViewModel))]
+    [InlineData(GoogleCalendarPlugin.SourceTypeName, typeof(AddGoogleCalendarTimelineViewModel))]
     [InlineData(ExchangeCalendarLoaderPluginConstants.SourceTypeName, typeof(ClientPlugins.Timelines.ExchangeCalendar.Wizard.AddExchangeCalendarSourceTimelineViewModel))]
     [InlineData(ClientPlugins.Timelines.OutlookCalendar.OutlookCalendarPlugin.SourceTypeName, typeof(ClientPlugins.Timelines.OutlookCalendar.Wizard.AddOutlookCalendarSourceTimelineViewModel))]
     public void HostCreatesTheWizardRegisteredForTheSourceType(string sourceType, Type wizard)
     {
         Assert.IsType(wizard, CalendarHost.Host.Timelines.AddTimelineViewModelFactories[sourceType]());
+    }
+
+    [Fact]
+    public void GoogleWizardShowsTheConnectionStatusAfterTheSignIn()
+    {
+        var wizard = (AddGoogleCalendarTimelineViewModel)CalendarHost.Host.Timelines.AddTimelineViewModelFactories[GoogleCalendarPlugin.SourceTypeName]();
+        wizard.State = new TimelineEditorWizardState();
+        var statusShown = new ManualResetEventSlim();
+        wizard.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(wizard.ConnectionStatusVisible)) statusShown.Set(); };
+
+        wizard.AuthorizeCommand.Execute(null);
+
+        Assert.True(statusShown.Wait(TimeSpan.FromSeconds(20)), "the connection status was not shown");
+        Assert.NotNull(wizard.Error);
     }
 }

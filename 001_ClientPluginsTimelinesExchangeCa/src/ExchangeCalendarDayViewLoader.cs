@@ -39,21 +39,28 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             ThreadHelper.QueueUserWorkItem(() =>
             {
-                var results = new Dictionary<Timeline, DayViewLoadResult>();
-                foreach (Timeline timeline in timelinesWithTimestamps.Keys)
+                try
                 {
-                    var exchangeCalendarSourceData = new ExchangeCalendarSourceData(() => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline));
-                    exchangeCalendarSourceData.StartDate = fromLocalTime;
-                    exchangeCalendarSourceData.EndDate = toLocalTime;
-                    exchangeCalendarSourceData.Timeline = (ExchangeCalendarTimeline)timeline;
+                    var results = new Dictionary<Timeline, DayViewLoadResult>();
+                    foreach (Timeline timeline in timelinesWithTimestamps.Keys)
+                    {
+                        var exchangeCalendarSourceData = new ExchangeCalendarSourceData(() => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline));
+                        exchangeCalendarSourceData.StartDate = fromLocalTime;
+                        exchangeCalendarSourceData.EndDate = toLocalTime;
+                        exchangeCalendarSourceData.Timeline = (ExchangeCalendarTimeline)timeline;
 
-                    // to get day start shift
-                    var dayStartShift = _globalAppSettings.DayStartShift;
-                    var events = _office365CalenderService.GetCalendarEvents(exchangeCalendarSourceData, _credentials, dayStartShift);
-                    Activity[] activities = events.ToArray();
-                    results[timeline] = new DayViewLoadResult(activities, new Folder[0], null);
+                        // to get day start shift
+                        var dayStartShift = _globalAppSettings.DayStartShift;
+                        var events = _office365CalenderService.GetCalendarEvents(exchangeCalendarSourceData, _credentials, dayStartShift);
+                        Activity[] activities = events.ToArray();
+                        results[timeline] = new DayViewLoadResult(activities, new Folder[0], null);
+                    }
+                    onLoadComplete(results, null);
                 }
-                onLoadComplete(results, null);
+                catch (Exception e)
+                {
+                    onLoadComplete(timelinesWithTimestamps.Keys.ToDictionary(t => t, t => (DayViewLoadResult)null), e);
+                }
             });
         }
     }

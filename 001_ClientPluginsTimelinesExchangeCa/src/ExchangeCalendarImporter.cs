@@ -79,9 +79,10 @@ public static class ExchangeCalendarImporter
 			var startUtc =
 				new
 					DateTimeOffset(calendarItem.start.dateTime.Add(startOffset), startOffset);
+			var endOffset = zone.GetUtcOffset(calendarItem.end.dateTime);
 			var endUtc =
 				new
-					DateTimeOffset(calendarItem.end.dateTime.Add(startOffset), startOffset);
+					DateTimeOffset(calendarItem.end.dateTime.Add(endOffset), endOffset);
 
 			var startOnDayView =
 				new

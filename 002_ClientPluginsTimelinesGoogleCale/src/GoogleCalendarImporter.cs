@@ -31,7 +31,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 group.DisplayKey = group.DisplayName;
                 group.Color = a.Color;
                 group.SourceId = a.Id;
-                return a.CalendarEvents.Where(ce => !ce.IsAllDay && ce.StartTime.FromUnshiftedDateTime() > from.AsStartDate(dayStartShift) && ce.EndTime.FromUnshiftedDateTime() < to.AsStartDate(dayStartShift)).Select(ce => {
+                return a.CalendarEvents.Where(ce => !ce.IsAllDay && ce.EndTime.FromUnshiftedDateTime() > from.AsStartDate(dayStartShift) && ce.StartTime.FromUnshiftedDateTime() < to.AsStartDate(dayStartShift)).Select(ce => {
                     var activity = createActivity();
                     activity.SourceId = ce.Id;
                     activity.DisplayName = ce.Summary + (!string.IsNullOrEmpty(ce.Location) ? $"({ce.Location})" : "");

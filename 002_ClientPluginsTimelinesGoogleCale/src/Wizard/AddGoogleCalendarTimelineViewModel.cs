@@ -40,6 +40,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 if (connectionStatusVisible == value) return;
                 connectionStatusVisible = value;
 
+                OnPropertyChanged(nameof(ConnectionStatusVisible));
                 OnPropertyChanged(nameof(ConnectionSuccessful));
                 OnPropertyChanged(nameof(ShowCancelButton));
             }
@@ -133,6 +134,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
         private async void OnAuthorize()
         {
             IsRefreshing = true;
+            Error = null;
 
             // ReSharper disable once PossibleIntendedRethrow
             try
@@ -236,7 +238,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             savedTimeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["JL.GoogleTimeline.EditTimeline.DefaultName"];
             savedTimeline.UpdateInterval = TimeSpan.FromMinutes(1);
 
-            var calendars = CalendarList.Where(a => a.IsChecked).ToArray();
+            var calendars = (CalendarList ?? new GoogleCalendarListItem[0]).Where(a => a.IsChecked).ToArray();
 
             if (!calendars.Any())
             {
