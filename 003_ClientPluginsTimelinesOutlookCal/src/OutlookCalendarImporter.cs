@@ -85,7 +85,7 @@ public static class OutlookCalendarImporter
                     var itemStart = (DateTime)idCalendarItem.GetProperty("Start");
                     var itemEnd = (DateTime)idCalendarItem.GetProperty("End");
                     var itemIsAllDayEvent = (bool)idCalendarItem.GetProperty("AllDayEvent");
-                    if ((!itemIsAllDayEvent && itemStart <= to && itemEnd >= from && itemStart < itemEnd) || (itemIsAllDayEvent && (Finkit.ManicTime.Common.DateTimeHelper.FromUnshiftedDateTime(itemStart) <= from.AsStartDate(dayStartShift))))
+                    if ((!itemIsAllDayEvent && itemStart <= to && itemEnd >= from && itemStart < itemEnd) || (itemIsAllDayEvent && (Finkit.ManicTime.Common.DateTimeHelper.FromUnshiftedDateTime(itemStart) <= from.AsStartDate(dayStartShift)) && (Finkit.ManicTime.Common.DateTimeHelper.FromUnshiftedDateTime(itemEnd) > from.AsStartDate(dayStartShift))))
                     {
                         var activityName = idCalendarItem.GetProperty("Subject").ToString();
                         var location = idCalendarItem.GetProperty("Location").ToString();
