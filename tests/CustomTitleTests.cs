@@ -14,6 +14,7 @@ public class CustomTitleTests : IDisposable
 {
     private static readonly string JumpListDir = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Microsoft\Windows\Recent\AutomaticDestinations");
+    private static readonly string[] WatchedJumpLists = { "9b9cdc69115d643b", "5f7b5f1e01b83767" };
     private readonly string root = Directory.CreateTempSubdirectory().FullName;
     private readonly string name = Guid.NewGuid().ToString("N")[..8];
     private GlobalAppSettings settings;
@@ -30,6 +31,8 @@ public class CustomTitleTests : IDisposable
         Directory.Delete(root, true);
         foreach (var file in Directory.Exists(JumpListDir) ? Directory.GetFiles(JumpListDir, name + "*") : Array.Empty<string>())
             File.Delete(file);
+        foreach (var hexName in Directory.Exists(JumpListDir) ? WatchedJumpLists : Array.Empty<string>())
+            File.Delete(Path.Combine(JumpListDir, hexName + ".automaticDestinations-ms"));
     }
 
     private void Start()
@@ -82,7 +85,8 @@ public class CustomTitleTests : IDisposable
     public void JumpListGivesTheFullPathWhenTheSettingIsOn()
     {
         StartWithRules("notepad\t^(.*) - Notepad$");
-        WriteJumpList(name, $@"C:\Users\me\{name}.txt", $@"C:\Users\me\other{name}.txt");
+        WriteJumpList(name, $@"D:\unwatched\{name}.txt");
+        WriteJumpList(WatchedJumpLists[1], $@"C:\Users\me\{name}.txt", $@"C:\Users\me\other{name}.txt");
 
         Assert.Equal($"{name}.txt", Ask($"{name}.txt - Notepad").DocumentName);
         Ask("plan.txt - Notepad");
@@ -123,11 +127,11 @@ public class CustomTitleTests : IDisposable
     {
         StartWithRules("notepad\t^(.*) - Notepad$");
         settings.Set(nameof(GlobalSettingsUi.JumpListRecentFilesEnabled), true);
-        WriteJumpList(name + "1", @"C:\elsewhere.txt");
+        WriteJumpList(WatchedJumpLists[0], @"C:\elsewhere.txt");
 
         for (var i = 0; i < 4; i++)
             Assert.Equal($"{name}.txt", Ask($"{name}.txt - Notepad").DocumentName);
-        WriteJumpList(name + "2", $@"C:\Users\me\{name}.txt");
+        WriteJumpList(WatchedJumpLists[1], $@"C:\Users\me\{name}.txt");
         Assert.Equal($"{name}.txt", Ask($"{name}.txt - Notepad").DocumentName);
     }
 
