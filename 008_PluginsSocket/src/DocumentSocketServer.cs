@@ -32,13 +32,13 @@ namespace Plugins.Socket
                 skipAddResetCount: true
             );
 
-            StartSocketServer();
-
             DocumentCacheByProcessName = new LruCache<string, BrowserMessage>(
                 null,
                 TimeSpan.FromMinutes(1),
                 skipAddResetCount: true
             );
+
+            StartSocketServer();
             
             var serverStartCheckTimer = new Timer()
             {
