@@ -32,7 +32,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 .WithRedirectUri(AuthenticationConstants.ReplyUri)
                 .Build();
             
-            clientapp.UserTokenCache.SetAfterAccess(OnAfterAccessAsync);
+            clientapp.UserTokenCache.SetAfterAccess(OnAfterAccess);
 
             var authResult = await clientapp.AcquireTokenInteractive(AuthenticationConstants.GraphScopes)
                 .ExecuteAsync();
@@ -47,8 +47,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 tokenCacheBytes = globalCredentials.SerializedTokenCache;
                 if (shouldAuthenticate)
                 {
-                    var authResult = AuthenticateAsync().ConfigureAwait(false);
-                    await authResult;
+                    await AuthenticateAsync().ConfigureAwait(false);
                 }
                 else
                 {
@@ -60,22 +59,19 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                     var account = await clientapp.GetAccountsAsync().ConfigureAwait(false);
                     
-                    clientapp.UserTokenCache.SetAfterAccess(OnAfterAccessAsync);
+                    clientapp.UserTokenCache.SetAfterAccess(OnAfterAccess);
 
                     var authResult = await clientapp.AcquireTokenSilent(AuthenticationConstants.GraphScopes, account.FirstOrDefault())
                         .ExecuteAsync();
 
                     globalCredentials.SetGlobalCredentials(authResult, tokenCacheBytes, cacheFormat);
-
-                    clientapp = null;
                 }
             }
             catch (Exception ex)
             {
                 if (ex is MsalUiRequiredException)
                 {
-                    var authResult = AuthenticateAsync().ConfigureAwait(false);
-                    await authResult;
+                    await AuthenticateAsync().ConfigureAwait(false);
                 }
                 else
                 {
@@ -107,7 +103,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             }
         }
 
-        void OnAfterAccessAsync(TokenCacheNotificationArgs args)
+        void OnAfterAccess(TokenCacheNotificationArgs args)
         {
             if (args.HasStateChanged)
             {

@@ -25,13 +25,13 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             ITimelineEntityFactory timelineEntityFactory,
             Office365Credentials credentials,
             Office365CalendarService office365CalenderService,
-            IPE iIpe,
+            IPE ipe,
             GlobalAppSettings globalAppSettings)
         {
             _timelineEntityFactory = timelineEntityFactory;
             _credentials = credentials;
             _office365CalenderService = office365CalenderService;
-            _ipe = iIpe;
+            _ipe = ipe;
             _globalAppSettings = globalAppSettings;
         }
 

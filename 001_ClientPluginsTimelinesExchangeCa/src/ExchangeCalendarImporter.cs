@@ -24,9 +24,6 @@ public static class ExchangeCalendarImporter
 		Func<string, string> decryptPassword,
 		TimeSpan dayStartShift)
 	{
-		Office365CalendarItem[] calItems = null;
-		Office365TimeZoneSetting timeZone = null;
-
 		if (timeline.Properties.TryGetValue(Keys.MailPasswordName, out var passwordNameObject))
 		{
 			if (timeline.Properties.TryGetValue(Keys.MailDomainName, out var passwordDomain))
@@ -39,9 +36,9 @@ public static class ExchangeCalendarImporter
 
 		if (timeline.AccessToken != null)
 		{
-			calItems = office365CalenderService.GetCalendarItems(from.AddDays(-1), to.AddDays(+1), timeline).Result;
-			timeZone = office365CalenderService.GetTimezoneSetting(timeline).Result;
-			return MapToActivities(getNewActivity, getNewGroup, calItems!, from, to, dayStartShift, timeZone!);
+			var calItems = office365CalenderService.GetCalendarItems(from.AddDays(-1), to.AddDays(+1), timeline).Result;
+			var timeZone = office365CalenderService.GetTimezoneSetting(timeline).Result;
+			return MapToActivities(getNewActivity, getNewGroup, calItems, from, to, dayStartShift, timeZone);
 		}
 
 		throw new Exception("No password in timeline nor modern auth present");
@@ -76,20 +73,12 @@ public static class ExchangeCalendarImporter
 			}
 
 			var startOffset = zone.GetUtcOffset(calendarItem.start.dateTime);
-			var startUtc =
-				new
-					DateTimeOffset(calendarItem.start.dateTime.Add(startOffset), startOffset);
+			var startUtc = new DateTimeOffset(calendarItem.start.dateTime.Add(startOffset), startOffset);
 			var endOffset = zone.GetUtcOffset(calendarItem.end.dateTime);
-			var endUtc =
-				new
-					DateTimeOffset(calendarItem.end.dateTime.Add(endOffset), endOffset);
+			var endUtc = new DateTimeOffset(calendarItem.end.dateTime.Add(endOffset), endOffset);
 
-			var startOnDayView =
-				new
-					DateTimeOffset(from.GetShiftedTime(dayStartShift), startUtc.Offset);
-			var endOnDayView =
-				new
-					DateTimeOffset(to.GetShiftedTime(dayStartShift), startUtc.Offset);
+			var startOnDayView = new DateTimeOffset(from.GetShiftedTime(dayStartShift), startUtc.Offset);
+			var endOnDayView = new DateTimeOffset(to.GetShiftedTime(dayStartShift), startUtc.Offset);
 
 			if (!calendarItem.isAllDay)
 			{

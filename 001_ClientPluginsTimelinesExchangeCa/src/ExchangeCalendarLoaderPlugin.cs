@@ -14,6 +14,7 @@ using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ClientPlugins.Timelines.ExchangeCalendar.Wizard;
 using Finkit.ManicTime.Shared;
 using ManicTime;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar;
 
@@ -45,13 +46,7 @@ public class ExchangeCalendarPlugin
 				.WithAllowMultipleInstances(true);
 		timelineTypeRegistry.RegisterTimelineFactory(
 			ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
-			() =>
-				new
-					ExchangeCalendarTimeline(
-						timelineType,
-						"",
-						"",
-						timeline => timeline.TimelineType.GetDefaultDisplayName()));
+			() => new ExchangeCalendarTimeline(timelineType, "", "", timeline => timeline.TimelineType.GetDefaultDisplayName()));
 
 		timelineTypeRegistry.RegisterTimeline(timelineType);
 		timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(
@@ -63,7 +58,7 @@ public class ExchangeCalendarPlugin
 		sourceTypeRegistry.RegisterSourceType(
 			new SourceType(
 					ExchangeCalendarLoaderPluginConstants.SourceTypeName,
-					() => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Name"),
+					() => translator.GetTranslation(NameTranslationKey),
 					50)
 				.WithHelpTopic(WebTopics.HelpAddExchangeTimeline)
 				.WithIcon32Path(
@@ -78,19 +73,14 @@ public class ExchangeCalendarPlugin
 
 public class ExchangeCalendarPluginServiceConfigurator : IServiceConfigurator
 {
-	public void ConfigureServices(Microsoft.Extensions.DependencyInjection.IServiceCollection services)
+	public void ConfigureServices(IServiceCollection services)
 	{
-		Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions
-			.AddSingleton<Office365Authentication>(services);
-		Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions.AddSingleton<Office365Credentials>(services);
-		Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions
-			.AddTransient<AddExchangeCalendarSourceTimelineViewModel>(services);
-		Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions
-			.AddSingleton<Office365CalendarService>(services);
-		Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions
-			.AddSingleton<ExchangeCalendarActivityFetcher>(services);
-		Microsoft.Extensions.DependencyInjection.ServiceCollectionServiceExtensions
-			.AddSingleton<ExchangeCalendarDayViewLoader>(services);
+		services.AddSingleton<Office365Authentication>();
+		services.AddSingleton<Office365Credentials>();
+		services.AddTransient<AddExchangeCalendarSourceTimelineViewModel>();
+		services.AddSingleton<Office365CalendarService>();
+		services.AddSingleton<ExchangeCalendarActivityFetcher>();
+		services.AddSingleton<ExchangeCalendarDayViewLoader>();
 	}
 
 

@@ -53,9 +53,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
                 throw new Exception(string.Format(x.jn(32280), response.FindItemResponse1.ResponseMessages.Items[0].ResponseCode, response.FindItemResponse1.ResponseMessages.Items[0].MessageText));
             }
 
-            var tmp = (FindItemResponseMessageType)response.FindItemResponse1.ResponseMessages.Items[0];
+            var responseMessage = (FindItemResponseMessageType)response.FindItemResponse1.ResponseMessages.Items[0];
 
-            var items = (ArrayOfRealItemsType)tmp.RootFolder.Item;
+            var items = (ArrayOfRealItemsType)responseMessage.RootFolder.Item;
             if (items.Items == null)
                 return new CalendarItemType[0];
 
