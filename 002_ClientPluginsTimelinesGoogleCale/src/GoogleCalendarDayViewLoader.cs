@@ -29,8 +29,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     {
                         try
                         {
-                            var githubTimeline = (GoogleCalendarTimeline)timeline;
-                            var events = _googleCalendarImporter.GetEvents(githubTimeline.TimelineKey, () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline), () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Activities.Activity>(timeline), githubTimeline.CalendarsToShow, fromLocalTime, toLocalTime);
+                            var googleCalendarTimeline = (GoogleCalendarTimeline)timeline;
+                            var events = _googleCalendarImporter.GetEvents(googleCalendarTimeline.TimelineKey, () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Groups.Group>(timeline), () => _timelineEntityFactory.Create<Finkit.ManicTime.Plugins.Activities.Activity>(timeline), googleCalendarTimeline.CalendarsToShow, fromLocalTime, toLocalTime);
                             onLoadComplete(new[] { timeline }.ToDictionary(t => t, t => new DayViewLoadResult(events, new Finkit.ManicTime.Plugins.Folders.Folder[0], null)), null);
                         }
                         catch (Exception ex)

@@ -15,7 +15,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
     {
         public const string SourceTypeName = "ManicTime/GoogleCalendar";
         public const string TimelineTypeName = "ManicTime/GoogleCalendar";
-        private const string PluginName = "ManicTime.Plugin.GoogleCalendar.Name";
+        private const string NameTranslationKey = "ManicTime.Plugin.GoogleCalendar.Name";
 
         public GoogleCalendarPlugin(
             Finkit.ManicTime.Plugins.ITranslator translator,
@@ -26,16 +26,16 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             Func<AddGoogleCalendarTimelineViewModel> createAddGoogleCalendarTimelineViewModel,
             GoogleCalendarActivityFetcher googleCalendarActivityFetcher)
         {
-            TimelineType GitHubTimelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(PluginName))
+            var timelineType = new TimelineType(pluginContext.Spec, TimelineTypeName, () => translator.GetTranslation(NameTranslationKey))
                 .WithAllowMultipleInstances(true);
-            timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () => new GoogleCalendarTimeline(GitHubTimelineType, SourceTypeName, TimelineTypeName, (Timeline t) => t.TimelineType.GetDefaultDisplayName()));
-            timelineTypeRegistry.RegisterTimeline(GitHubTimelineType);
+            timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () => new GoogleCalendarTimeline(timelineType, SourceTypeName, TimelineTypeName, (Timeline t) => t.TimelineType.GetDefaultDisplayName()));
+            timelineTypeRegistry.RegisterTimeline(timelineType);
             timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(TimelineTypeName, () => new SingleGroupActivity());
 
             sourceTypeRegistry.RegisterDayViewLoader(SourceTypeName, loader);
             sourceTypeRegistry.RegisterActivityFetcher(SourceTypeName, googleCalendarActivityFetcher);
             sourceTypeRegistry.RegisterSourceType(
-                new SourceType(SourceTypeName, () => translator.GetTranslation(PluginName), 50)
+                new SourceType(SourceTypeName, () => translator.GetTranslation(NameTranslationKey), 50)
                     .WithHelpTopic(translator.GetTranslation("ManicTime.Plugin.GoogleCalendar.HelpUrl"))
                     .WithIcon32Path(translator.GetTranslation("ManicTime.Plugin.GoogleCalendar.Icon"))
                     .WithGetDescription(() => translator.GetTranslation("ManicTime.Plugin.GoogleCalendar.Description")));

@@ -91,7 +91,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 .Where(x => calendarIds?.Contains(x.Id) != false)
                 .ToList();
 
-            var calendarArray = new List<CalendarGroup>();
+            var calendarGroups = new List<CalendarGroup>();
             foreach (var calendar in calendarList)
             {
                 var events = await GetCalendarEvents(
@@ -110,10 +110,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                         .ToArray(),
                 };
 
-                calendarArray.Add(groupedEvents);
+                calendarGroups.Add(groupedEvents);
             }
             
-            return calendarArray.ToArray();
+            return calendarGroups.ToArray();
         }
         
         public async Task<EventList> GetCalendarEvents(CalendarService service,
@@ -123,9 +123,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             request.TimeMin = from;
             request.TimeMax = to;
             request.SingleEvents = true;
-            var events = await request.ExecuteAsync();
-
-            return events;
+            return await request.ExecuteAsync();
         }
         
         public async Task<Wizard.GoogleCalendarListItem[]> GetCalendarList(string timelineKey)
@@ -161,12 +159,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         private System.Windows.Media.Color Convert(int value)
         {
             var drawingColor = System.Drawing.Color.FromArgb(value);
-            var windowsColor = System.Windows.Media.Color.FromArgb(
+            return System.Windows.Media.Color.FromArgb(
                 drawingColor.A, 
                 drawingColor.R, 
                 drawingColor.G,
                 drawingColor.B);
-            return windowsColor;
         }
     }
 }
