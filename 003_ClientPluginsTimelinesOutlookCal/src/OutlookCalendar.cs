@@ -4,7 +4,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
     {
         private string _Name;
         private int _Color;
-        private string _CalendarBookId;
+        private string _OutlookCalendarId;
 
         public string Name
         {
@@ -20,8 +20,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
         public string OutlookCalendarId
         {
-            get => _CalendarBookId;
-            set => _CalendarBookId = value;
+            get => _OutlookCalendarId;
+            set => _OutlookCalendarId = value;
         }
     }
 }

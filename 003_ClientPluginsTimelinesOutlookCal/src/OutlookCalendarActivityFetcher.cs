@@ -27,7 +27,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         public IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string? query, bool matchAll)
         {
             var dayStartShift = globalAppSettings.GetSnapshot(null, false).GetDayStartShift();
-            for (int activityStartDate = endDate; activityStartDate >= startDate; activityStartDate--)
+            for (int day = endDate; day >= startDate; day--)
             {
                 var timelineAsOutlookCalendars = (OutlookCalendarTimeline)timeline;
                 var activities = OutlookCalendarImporter.GetEvents(
@@ -35,8 +35,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     timelineAsOutlookCalendars.UseCategories,
                     () => this.timelineEntityFactory.Create<Group>(timelineAsOutlookCalendars),
                     () => this.timelineEntityFactory.Create<Activity>(timelineAsOutlookCalendars),
-                    WindowsDayStartShiftHelper.AsStartDateTime(activityStartDate, (TimeSpan)dayStartShift),
-                    WindowsDayStartShiftHelper.AsStartDateTime(activityStartDate + 1, (TimeSpan)dayStartShift),
+                    WindowsDayStartShiftHelper.AsStartDateTime(day, (TimeSpan)dayStartShift),
+                    WindowsDayStartShiftHelper.AsStartDateTime(day + 1, (TimeSpan)dayStartShift),
                     (TimeSpan)dayStartShift);
                 foreach (var activity in activities.OrderByDescending(a => a.EndTime))
                 {

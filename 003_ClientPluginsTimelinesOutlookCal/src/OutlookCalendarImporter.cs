@@ -1,3 +1,4 @@
+using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Win32.COM;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
@@ -43,7 +44,7 @@ public static class OutlookCalendarImporter
                 ApplicationLog.WriteError(exception);
                 application = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application")!);
             }
-            var oApp = application!.GetProperty("Session");
+            var session = application!.GetProperty("Session");
             var events = new List<Activity>();
             var outlookGroups = new OutlookGroups();
             var outlookNamespace = application.CallMethod(Strings.Lookup(37138), Strings.Lookup(37135));
@@ -67,7 +68,7 @@ public static class OutlookCalendarImporter
             var oFilter = "[Start] <= '" + to.ToString(Strings.Lookup(37606)) + "' AND [End] >= '" + from.ToString(Strings.Lookup(37606)) + "'";
             foreach (var cal in outlookCalendars)
             {
-                var calendarFolder = ((cal.OutlookCalendarId != null) ? oApp.CallMethod("GetFolderFromID", cal.OutlookCalendarId) : outlookNamespace.CallMethod("GetDefaultFolder", 9));
+                var calendarFolder = ((cal.OutlookCalendarId != null) ? session.CallMethod("GetFolderFromID", cal.OutlookCalendarId) : outlookNamespace.CallMethod("GetDefaultFolder", 9));
                 var outlookCalendarItems = calendarFolder.CallMethod("Items");
                 var outlookGroup = getNewGroup();
                 outlookGroup.DisplayName = cal.Name;
@@ -78,24 +79,24 @@ public static class OutlookCalendarImporter
                 outlookCalendarItems.CallMethod("Sort", "[Start]", false);
                 outlookCalendarItems.SetProperty("IncludeRecurrences", true);
                 var outlookCalendarItemsFiltered = outlookCalendarItems.CallMethod("Restrict", oFilter);
-                var idCalendarItem = outlookCalendarItemsFiltered.CallMethod("GetFirst");
+                var calendarItem = outlookCalendarItemsFiltered.CallMethod("GetFirst");
                 var groupsBySubject = new Dictionary<string, Group>();
-                while (idCalendarItem != null)
+                while (calendarItem != null)
                 {
-                    var itemStart = (DateTime)idCalendarItem.GetProperty("Start");
-                    var itemEnd = (DateTime)idCalendarItem.GetProperty("End");
-                    var itemIsAllDayEvent = (bool)idCalendarItem.GetProperty("AllDayEvent");
-                    if ((!itemIsAllDayEvent && itemStart <= to && itemEnd >= from && itemStart < itemEnd) || (itemIsAllDayEvent && (Finkit.ManicTime.Common.DateTimeHelper.FromUnshiftedDateTime(itemStart) <= from.AsStartDate(dayStartShift)) && (Finkit.ManicTime.Common.DateTimeHelper.FromUnshiftedDateTime(itemEnd) > from.AsStartDate(dayStartShift))))
+                    var itemStart = (DateTime)calendarItem.GetProperty("Start");
+                    var itemEnd = (DateTime)calendarItem.GetProperty("End");
+                    var itemIsAllDayEvent = (bool)calendarItem.GetProperty("AllDayEvent");
+                    if ((!itemIsAllDayEvent && itemStart <= to && itemEnd >= from && itemStart < itemEnd) || (itemIsAllDayEvent && (itemStart.FromUnshiftedDateTime() <= from.AsStartDate(dayStartShift)) && (itemEnd.FromUnshiftedDateTime() > from.AsStartDate(dayStartShift))))
                     {
-                        var activityName = idCalendarItem.GetProperty("Subject").ToString();
-                        var location = idCalendarItem.GetProperty("Location").ToString();
-                        var displayNameNote = idCalendarItem.GetProperty(Strings.Lookup(37432)).ToString();
-                        var entryId = idCalendarItem.GetProperty("EntryID").ToString();
-                        var descriptionNote = idCalendarItem.GetProperty(Strings.Lookup(37443)).ToString();
+                        var activityName = calendarItem.GetProperty("Subject").ToString();
+                        var location = calendarItem.GetProperty("Location").ToString();
+                        var displayNameNote = calendarItem.GetProperty(Strings.Lookup(37432)).ToString();
+                        var entryId = calendarItem.GetProperty("EntryID").ToString();
+                        var descriptionNote = calendarItem.GetProperty(Strings.Lookup(37443)).ToString();
                         var newEvent = getNewActivity();
                         newEvent.SourceId = entryId;
                         newEvent.DisplayName = activityName + (string.IsNullOrEmpty(displayNameNote) ? "" : (" (" + displayNameNote + ")"));
-                        var groups = idCalendarItem.GetProperty("Categories").ToString();
+                        var groups = calendarItem.GetProperty("Categories").ToString();
                         if (useCategories)
                         {
                             newEvent.Group = outlookGroups.GetGroup(groups);
@@ -131,14 +132,14 @@ public static class OutlookCalendarImporter
                         }
                         events.Add(newEvent);
                     }
-                    Marshal.ReleaseComObject(idCalendarItem);
-                    idCalendarItem = outlookCalendarItemsFiltered.CallMethod("GetNext");
+                    Marshal.ReleaseComObject(calendarItem);
+                    calendarItem = outlookCalendarItemsFiltered.CallMethod("GetNext");
                 }
                 Marshal.ReleaseComObject(outlookCalendarItems);
                 Marshal.ReleaseComObject(calendarFolder);
             }
             Marshal.ReleaseComObject(outlookNamespace);
-            Marshal.ReleaseComObject(oApp);
+            Marshal.ReleaseComObject(session);
             return events.ToArray();
         }
         finally
@@ -152,14 +153,14 @@ public static class OutlookCalendarImporter
 
     public static List<OutlookCalendarFolder> GetAllCalendarFolders()
     {
-        object? obj = null;
+        object? application = null;
         try
         {
-            obj = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application")!);
-            var session = obj!.GetProperty("Session");
+            application = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application")!);
+            var session = application!.GetProperty("Session");
             var folders = session.GetProperty("Folders");
             var list = new List<OutlookCalendarFolder>();
-            void addToFolderList(List<OutlookCalendarFolder> folderList, string parentPath, object parentFolders, int depth)
+            void AddToFolderList(List<OutlookCalendarFolder> folderList, string parentPath, object parentFolders, int depth)
             {
                 var item = parentFolders.CallMethod("GetFirst");
                 while (item != null)
@@ -180,7 +181,7 @@ public static class OutlookCalendarImporter
                         var subFolders = item.GetProperty("Folders");
                         if ((int)defaultItemType == 1 || depth <= 1)
                         {
-                            addToFolderList(folderList, (string.IsNullOrEmpty(parentPath) ? folderName.ToString() : (parentPath + "/" + ((folderName != null) ? folderName.ToString() : null))), subFolders, depth + 1);
+                            AddToFolderList(folderList, (string.IsNullOrEmpty(parentPath) ? folderName.ToString() : (parentPath + "/" + ((folderName != null) ? folderName.ToString() : null))), subFolders, depth + 1);
                         }
                         Marshal.ReleaseComObject(subFolders);
                     }
@@ -195,16 +196,16 @@ public static class OutlookCalendarImporter
                     }
                 }
             }
-            addToFolderList(list, "", folders, 0);
+            AddToFolderList(list, "", folders, 0);
             Marshal.ReleaseComObject(folders);
             Marshal.ReleaseComObject(session);
             return list;
         }
         finally
         {
-            if (obj != null)
+            if (application != null)
             {
-                Marshal.ReleaseComObject(obj);
+                Marshal.ReleaseComObject(application);
             }
         }
     }

@@ -1,6 +1,4 @@
-using System;
 using System.ComponentModel;
-using System.Threading;
 
 namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 {
@@ -37,42 +35,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
         protected void OnPropertyChanged(string propertyName)
         {
-            _PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
         }
 
         #region INotifyPropertyChanged Implementation
         // Empty delegate avoids a null reference check on every call to OnPropertyChanged
-        private PropertyChangedEventHandler _PropertyChanged = delegate { };
-
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add
-            {
-                PropertyChangedEventHandler handler1 = _PropertyChanged;
-                PropertyChangedEventHandler handler2;
-
-                do
-                {
-                    handler2 = handler1;
-                    var handler3 = (PropertyChangedEventHandler)Delegate.Combine(handler2, value);
-                    handler1 = Interlocked.CompareExchange( ref _PropertyChanged, handler3, handler2);
-                }
-                while (handler1 != handler2);
-            }
-            remove
-            {
-                PropertyChangedEventHandler handler1 = _PropertyChanged;
-                PropertyChangedEventHandler handler2;
-
-                do
-                {
-                    handler2 = handler1;
-                    var handler3 = (PropertyChangedEventHandler)Delegate.Remove(handler2, value);
-                    handler1 = Interlocked.CompareExchange(ref _PropertyChanged, handler3, handler2);
-                }
-                while (handler1 != handler2);
-            }
-        }
+        public event PropertyChangedEventHandler PropertyChanged = delegate { };
         #endregion
     }
 }
