@@ -36,29 +36,29 @@ public class AcrobatRetreiver : DocumentRetreiverBase
     private DocumentInfo Read()
     {
         object instance = null;
-        object app = null;
+        object activeDoc = null;
         object avDoc = null;
-        object wnd = null;
+        object pageView = null;
 
         try
         {
             instance = Activator.CreateInstance(Type.GetTypeFromProgID("AcroExch.App"));
 
-            app = Call(instance, "GetActiveDoc");
+            activeDoc = Call(instance, "GetActiveDoc");
 
-            if (app == null)
+            if (activeDoc == null)
             {
                 ApplicationLog.WriteInfo("Could not get active acrobat doc");
                 return null;
             }
 
-            avDoc = Call(app, "GetAVDoc");
+            avDoc = Call(activeDoc, "GetAVDoc");
 
-            wnd = Call(avDoc, "GetAVPageView");
+            pageView = Call(avDoc, "GetAVPageView");
 
-            object pdDoc = Call(wnd, "GetPDDoc");
+            object pdDoc = Call(pageView, "GetPDDoc");
 
-            if (wnd != null && pdDoc != null)
+            if (pageView != null && pdDoc != null)
             {
                 string path = pdDoc.ToString();
                 if (path.StartsWith("CAcroPDDoc: "))
@@ -82,9 +82,9 @@ public class AcrobatRetreiver : DocumentRetreiverBase
         }
         finally
         {
-            if (wnd != null)
+            if (pageView != null)
             {
-                Marshal.ReleaseComObject(wnd);
+                Marshal.ReleaseComObject(pageView);
             }
 
             if (avDoc != null)
@@ -92,9 +92,9 @@ public class AcrobatRetreiver : DocumentRetreiverBase
                 Marshal.ReleaseComObject(avDoc);
             }
 
-            if (app != null)
+            if (activeDoc != null)
             {
-                Marshal.ReleaseComObject(app);
+                Marshal.ReleaseComObject(activeDoc);
             }
 
             if (instance != null)
@@ -106,8 +106,8 @@ public class AcrobatRetreiver : DocumentRetreiverBase
         return null;
     }
 
-    private static object Call(object obj, string name, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, params object[] paarams)
+    private static object Call(object obj, string name, BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, params object[] parameters)
     {
-        return obj.GetType().InvokeMember(name, flags, null, obj, paarams);
+        return obj.GetType().InvokeMember(name, flags, null, obj, parameters);
     }
 }

@@ -4,9 +4,9 @@ internal static class RecordReader
     {
         br.ReadUInt32();
         br.ReadInt64();
-        var c = br.ReadUInt32();
+        var count = br.ReadUInt32();
 
-        return Enumerable.Range(1, (int)c).Select(_ =>
+        return Enumerable.Range(1, (int)count).Select(_ =>
         {
             br.ReadInt64();
             br.ReadBoolean();
