@@ -14,26 +14,23 @@ namespace Plugins.CustomTitle
     {
         private readonly CustomTitleRetreiver _customTitleRetreiver;
         private readonly JumpListRecentFileRetriever _jumpListRecentFileRetriever;
-        private readonly IDisposable _sub;
+        private readonly IDisposable _settingsSubscription;
 
         public CustomTitlePlugin(GlobalAppSettings appSettings, JumpListRecentFileRetriever jumpListRecentFileRetriever, CustomTitleRetreiver customTitleRetreiver)
         {
             _jumpListRecentFileRetriever = jumpListRecentFileRetriever;
-            IGlobalAppSettingsSnapshot snapshot;
-            snapshot = appSettings.GetSnapshot();
+            var snapshot = appSettings.GetSnapshot();
             _customTitleRetreiver = customTitleRetreiver;
-            ValidateCustomTitleFiles(Path.Combine(GlobalAppSettingsSnapshotDirExtensions.DataDir(snapshot), "CustomTitle.txt"), _customTitleRetreiver.GetLocalRulesFilePath());
+            ValidateCustomTitleFiles(Path.Combine(snapshot.DataDir(), "CustomTitle.txt"), _customTitleRetreiver.GetLocalRulesFilePath());
             ValidateCustomTitleFiles(_customTitleRetreiver.GetLocalRulesFilePath());
-            _sub = appSettings.SafeSubscribe(OnGlobalSettingsChange);
+            _settingsSubscription = appSettings.SafeSubscribe(OnGlobalSettingsChange);
             OnGlobalSettingsChange(snapshot);
         }
 
         private void OnGlobalSettingsChange(IGlobalAppSettingsSnapshot snapshot)
         {
-            bool? jumpListRecentFilesEnabled;
-            jumpListRecentFilesEnabled = snapshot.Get<bool?>(nameof(GlobalSettingsUi.JumpListRecentFilesEnabled));
-            bool isEnabled;
-            isEnabled = jumpListRecentFilesEnabled.GetValueOrDefault();
+            var jumpListRecentFilesEnabled = snapshot.Get<bool?>(nameof(GlobalSettingsUi.JumpListRecentFilesEnabled));
+            var isEnabled = jumpListRecentFilesEnabled.GetValueOrDefault();
             _jumpListRecentFileRetriever.SetIsEnabled(isEnabled);
         }
 
@@ -45,7 +42,7 @@ namespace Plugins.CustomTitle
                 {
                     return;
                 }
-                if (File.ReadAllText(oldFilePath) == Resource.LocalizedText)
+                if (File.ReadAllText(oldFilePath) == Resource.DefaultRules)
                 {
                     File.Delete(oldFilePath);
                     return;
@@ -56,7 +53,7 @@ namespace Plugins.CustomTitle
                     File.Move(oldFilePath, localRulesFilePath);
                     return;
                 }
-                if (File.ReadAllText(localRulesFilePath) == Resource.LocalizedText)
+                if (File.ReadAllText(localRulesFilePath) == Resource.DefaultRules)
                 {
                     File.Delete(localRulesFilePath);
                     File.Move(oldFilePath, localRulesFilePath);
@@ -75,7 +72,7 @@ namespace Plugins.CustomTitle
                 if (!File.Exists(filePath))
                 {
                     EnsureDirectoryExists(filePath);
-                    File.WriteAllText(filePath, Resource.LocalizedText);
+                    File.WriteAllText(filePath, Resource.DefaultRules);
                     ApplicationLog.WriteInfo("Created custom title rules file to {0}", filePath);
                 }
             }
@@ -96,7 +93,7 @@ namespace Plugins.CustomTitle
 
         public void Dispose()
         {
-            _sub.Dispose();
+            _settingsSubscription.Dispose();
             _customTitleRetreiver.Dispose();
         }
     }

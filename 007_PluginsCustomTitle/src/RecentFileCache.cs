@@ -11,7 +11,7 @@ public class RecentFileCache
 {
     private const int ResolveFileMaxRetryAttempts = 3;
 
-    private CachedDocument? check;
+    private CachedDocument? cachedDocument;
 
     public int _retryCount;
 
@@ -19,7 +19,7 @@ public class RecentFileCache
         ApplicationInfo applicationInfo,
         DocumentInfo documentInfo)
     {
-        check = new CachedDocument(
+        cachedDocument = new CachedDocument(
             applicationInfo: applicationInfo,
             document: documentInfo,
             documentCacheOption: DocumentCacheOption.OnlySource);
@@ -27,18 +27,18 @@ public class RecentFileCache
 
     public DocumentInfo? GetOrClearFromCache(ApplicationInfo applicationInfo)
     {
-        if (check.IsNull())
+        if (cachedDocument.IsNull())
         {
             return null;
         }
 
-        if (check!.MatchesApplication(applicationInfo))
+        if (cachedDocument!.MatchesApplication(applicationInfo))
         {
-            return check.Document;
+            return cachedDocument.Document;
         }
         else
         {
-            this.check = null;
+            this.cachedDocument = null;
             this._retryCount = 0;
             return null;
         }
@@ -48,7 +48,7 @@ public class RecentFileCache
     {
         if (incrementCounter)
         {
-            check = null;
+            cachedDocument = null;
             _retryCount++;
         }
         return _retryCount > ResolveFileMaxRetryAttempts;

@@ -46,9 +46,9 @@ namespace Plugins.CustomTitle {
             }
         }
         
-        internal static string LocalizedText {
+        internal static string DefaultRules {
             get {
-                return ResourceManager.GetString("ConnectionUnavailableMessage", resourceCulture);
+                return ResourceManager.GetString("DefaultRules", resourceCulture);
             }
         }
     }

@@ -2,7 +2,6 @@ using Finkit.ManicTime.Shared.Logging;
 using JumpList.Automatic;
 using System;
 using System.IO;
-using System.Threading;
 
 namespace Plugins.CustomTitle
 {
@@ -26,11 +25,9 @@ namespace Plugins.CustomTitle
 	{
 		private readonly object syncObject;
 
-		private EventHandler changed;
-
 		private FileSystemWatcher fileSystemWatcher;
 
-		private FileSystemWatcher oldFileSystemWatcher;
+		private FileSystemWatcher parentDirectoryWatcher;
 
 		private readonly string filePath;
 
@@ -38,44 +35,17 @@ namespace Plugins.CustomTitle
 
 		private readonly string directoryPath;
 
-		private readonly string oldDirectoryPath;
+		private readonly string parentDirectoryPath;
 
-		public event EventHandler Changed
-		{
-			add
-			{
-				EventHandler eventHandler = changed;
-				EventHandler eventHandler2;
-				do
-				{
-					eventHandler2 = eventHandler;
-					eventHandler = Interlocked.CompareExchange(ref changed, (EventHandler)Delegate.Combine(eventHandler2, value), eventHandler);
-				}
-				while ((object)eventHandler != eventHandler2);
-			}
-			remove
-			{
-				EventHandler eventHandler = changed;
-				EventHandler eventHandler2;
-				do
-				{
-					eventHandler2 = eventHandler;
-					eventHandler = Interlocked.CompareExchange(ref changed, (EventHandler)Delegate.Remove(eventHandler2, value), eventHandler);
-				}
-				while ((object)eventHandler != eventHandler2);
-			}
-		}
+		public event EventHandler Changed = delegate { };
 
 		public CustomTitleFileWatcher(string path)
 		{
 			syncObject = new object();
-			changed = delegate
-			{
-			};
 			filePath = path;
 			fileName = Path.GetFileName(path);
 			directoryPath = Path.GetDirectoryName(path);
-			oldDirectoryPath = Path.GetDirectoryName(directoryPath);
+			parentDirectoryPath = Path.GetDirectoryName(directoryPath);
 		}
 
 		public void Start()
@@ -85,17 +55,17 @@ namespace Plugins.CustomTitle
 				try
 				{
 					Stop();
-					fileSystemWatcher = new FileSystemWatcher(oldDirectoryPath, fileName);
+					fileSystemWatcher = new FileSystemWatcher(parentDirectoryPath, fileName);
 					fileSystemWatcher.Changed += OnFileChanged;
 					fileSystemWatcher.Created += OnFileChanged;
 					fileSystemWatcher.Deleted += OnFileChanged;
 					fileSystemWatcher.Renamed += OnFileChanged;
 					fileSystemWatcher.EnableRaisingEvents = true;
 					fileSystemWatcher.IncludeSubdirectories = true;
-					oldFileSystemWatcher = new FileSystemWatcher(oldDirectoryPath);
-					oldFileSystemWatcher.Renamed += OnDirectoryChanged;
-					oldFileSystemWatcher.EnableRaisingEvents = true;
-					oldFileSystemWatcher.IncludeSubdirectories = true;
+					parentDirectoryWatcher = new FileSystemWatcher(parentDirectoryPath);
+					parentDirectoryWatcher.Renamed += OnDirectoryChanged;
+					parentDirectoryWatcher.EnableRaisingEvents = true;
+					parentDirectoryWatcher.IncludeSubdirectories = true;
 				}
 				catch (Exception exception)
 				{
@@ -118,12 +88,12 @@ namespace Plugins.CustomTitle
 					fileSystemWatcher.Deleted -= OnFileChanged;
 					fileSystemWatcher = null;
 				}
-				if (oldFileSystemWatcher != null)
+				if (parentDirectoryWatcher != null)
 				{
-					oldFileSystemWatcher.EnableRaisingEvents = false;
-					oldFileSystemWatcher.Renamed -= OnDirectoryChanged;
-					oldFileSystemWatcher.Dispose();
-					oldFileSystemWatcher = null;
+					parentDirectoryWatcher.EnableRaisingEvents = false;
+					parentDirectoryWatcher.Renamed -= OnDirectoryChanged;
+					parentDirectoryWatcher.Dispose();
+					parentDirectoryWatcher = null;
 				}
 			}
 		}
@@ -149,7 +119,7 @@ namespace Plugins.CustomTitle
 
 		private void InvokeChanged()
 		{
-			changed(this, EventArgs.Empty);
+			Changed(this, EventArgs.Empty);
 		}
 	}
 }
