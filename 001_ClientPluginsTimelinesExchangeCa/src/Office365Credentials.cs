@@ -48,7 +48,7 @@ public class Office365Credentials
         }
 
         AccessToken = timeline.AccessToken;
-        SerializedTokenCache = timeline.SerializedTokenCache.Select(_ => (byte) _).ToArray();
+        SerializedTokenCache = timeline.SerializedTokenCache.Select(b => (byte)b).ToArray();
         SerializedTokenCacheFormat = timeline.SerializedTokenCacheFormat;
     }
 }
